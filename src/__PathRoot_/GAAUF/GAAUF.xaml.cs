@@ -8,19 +8,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Data.OracleClient;
-using System.Data.SqlClient;
 using System.Xml.Schema;
 
 using ReflectionStudio.Core.Database;
 using ReflectionStudio.Core.Events;
-using ReflectionStudio.Core.Properties;
-using ReflectionStudio.Core.Trace;
-using ReflectionStudio.Components.Background;
 using ReflectionStudio.Components.UserControls;
-using ReflectionStudio.Components.Forms;
-using ReflectionStudio.Components.Controls;
-using ReflectionStudio.Components.MessageBoxX;
-using Excel = Microsoft.Office.Interop.Excel;
 
 using WPFExcelReport;
 
