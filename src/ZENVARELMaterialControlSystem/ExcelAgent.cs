@@ -26,15 +26,10 @@ namespace WPFExcelReport
         }
 
         /// <summary>
-        /// 新工作簿只留模板页strTemplatefile，保存为模板旁的strSheet，模板本身不变
+        /// 新工作簿以模板页strTemplatefile填写，保存为模板旁的strSheet，模板本身不变
         /// </summary>
         public void CreateNewSheet(string strSheet, string strTemplatefile, string strMakeTime, string strTitle, string strRemark)
         {
-            for (int i = workbook.NumberOfSheets - 1; i >= 0; i--)
-            {
-                if (workbook.GetSheetName(i) != strTemplatefile)
-                    workbook.RemoveSheetAt(i);
-            }
             sheet = workbook.GetSheet(strTemplatefile);
             strNewFile = Path.Combine(Path.GetDirectoryName(strFile), strSheet.Replace('\\', Path.DirectorySeparatorChar));
         }
