@@ -161,9 +161,9 @@ namespace WPFExcelReport
                 m_Report.exAgent = m_DataX.exAgent;
                 m_Report.WriteExcelReport("EXCEL");
             }
-            catch (Exception lohdpException)
+            catch (Exception ex)
             {
-                Tracer.Error(lohdpException.StackTrace, lohdpException);
+                Tracer.Error(ex.StackTrace, ex);
             }
 
         }
@@ -183,9 +183,9 @@ namespace WPFExcelReport
                     dwview = e.AddedItems[0] as DataRowView;
                 
             }
-            catch (Exception dwException)
+            catch (Exception ex)
             {
-                Tracer.Error(dwException.StackTrace, dwException);
+                Tracer.Error(ex.StackTrace, ex);
             }
         }
 
