@@ -14,8 +14,6 @@ using ReflectionStudio.Core.Database;
 using ReflectionStudio.Core.Events;
 using ReflectionStudio.Components.UserControls;
 
-using WPFExcelReport;
-
 namespace WPFExcelReport
 {
     /// <summary>
@@ -83,8 +81,6 @@ namespace WPFExcelReport
                 setUI.Clear();
                 zoneQueryCond.IsExpanded = false;
                 setUI.AcceptChanges();
-                
-                dwUIABPOS["ABPERLKZ"] = " ";
                 string KRS = txtKRS.Text.Trim();
                 string LFD = txtLFD.Text.Trim();
                 string POS = txtPOS.Text.Trim();
@@ -103,7 +99,7 @@ namespace WPFExcelReport
                 }
 
                 dwUIABPOS["ABPZUGET"] = "0";
-                dwUIABPOS["ABPART"] = txtArticle.Text.ToString().Trim();
+                dwUIABPOS["ABPART"] = txtArticle.Text.Trim();
 
 
                 setResult = m_Data.GetABPOS(dwUIABPOS);

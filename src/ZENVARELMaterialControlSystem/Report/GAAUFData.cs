@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ReflectionStudio.Core.Events;
-using System.Windows;
 using System.Data;
 using System.Collections;
 using System.Data.OracleClient;
@@ -39,9 +38,6 @@ namespace WPFExcelReport
             {
                
                 OracleCommand select = OracleDB.CreateCommand();
-                string strKRS = dwABPOS["ABPAUFKRS"].ToString();
-                string strLFD = dwABPOS["ABPAUFLFD"].ToString();
-                string strPOS = dwABPOS["ABPAUFPOS"].ToString();
                 select.CommandText = "SELECT DISTINCT ABPAUFKRS,ABPAUFLFD,ABPAUFPOS,ABPART, ABPVAR, ABPFARBE,0 as ABPRESMGE,P.ABPERLKZ,P.ABPERLDAT,GAART,GAVAR,GAFARBE,GAKG1,GAKG2,GAKG3,GAKG4,GAKG5,GAKG6,GAKG7,GSAGARNNR AS HLTNUM FROM  ABPOS P JOIN GAAUF F " +
                                                "ON P.ABPAUFART IN ('WB','PR') AND F.GAAUFKRS=P.ABPAUFKRS AND F.GAAUFLFD=P.ABPAUFLFD AND F.GAAUFPOS=P.ABPAUFPOS LEFT JOIN GSDAT B ON " +
                                                "F.GAMANDANT = B.GSMANDANT AND F.GAART = B.GSART AND F.GAVAR = B.GSVAR "+
@@ -95,9 +91,6 @@ namespace WPFExcelReport
             {
                
                 OracleCommand select = OracleDB.CreateCommand();
-                string strKRS = dwABPOS["ABPAUFKRS"].ToString();
-                string strLFD = dwABPOS["ABPAUFLFD"].ToString();
-                string strPOS = dwABPOS["ABPAUFPOS"].ToString();
                 select.CommandText = "SELECT DISTINCT P.ABPAUFART,W.ABPAUFKRS,W.ABPAUFLFD,W.ABPAUFPOS,W.ABPART,0 as ABPRESMGE,W.ABPVAR, W.ABPFARBE, GAART,GAVAR,GAFARBE,GAKG1,GAKG2,GAKG3,GAKG4,GAKG5,GAKG6,GAKG7  FROM  ABPOS P JOIN GAAUF F " +
                                                "ON P.ABPAUFART IN ('VW') AND F.GAAUFKRS=P.ABPAUFKRS AND F.GAAUFLFD=P.ABPAUFLFD AND F.GAAUFPOS=P.ABPAUFPOS RIGHT JOIN ABAUFM MU " +
                                                "ON P.ABPAUFKRS=MU.ABAAUFKRS AND P.ABPAUFLFD=MU.ABAAUFLFD AND P.ABPAUFPOS=MU.ABAAUFPOS RIGHT JOIN ABPOS W " +
@@ -148,9 +141,7 @@ namespace WPFExcelReport
             //取出目前连接资料
             DataSet dsVKPOS = base.GetVKPOS(dwABPOS);
 
-            string strABPLIEFDAT = "";
             string strABPAUFTYP = "";
-            string strABPFARBE = "";
             if (dsVKPOS.Tables.Contains("ABAUFM"))
             {
                 foreach (DataRow dw in dsVKPOS.Tables["ABAUFM"].Rows)
@@ -317,8 +308,6 @@ namespace WPFExcelReport
             {
                
                 string strAPA = "";
-                string strAPG = "";
-                string strKUNDE = "";
                 DataSet dsSource = GetVKPOS(dwNew);
                 
                 if (dsSource.Tables.Contains("ABAUFM"))
@@ -349,7 +338,7 @@ namespace WPFExcelReport
                 {
                     dwABPOS.ItemArray = dwNew.ItemArray;
                     string strMsg = "查询进展:[" + ThreadID + "] 完成" + "<-FinishedJobs->/<-TotalJobs->";
-                    ReflectionStudio.Core.Events.EventDispatcher.Instance.RaiseStatus(strMsg, StatusEventType.Handled);
+                    EventDispatcher.Instance.RaiseStatus(strMsg, StatusEventType.Handled);
                 }
                 catch (Exception err) { Tracer.Error(ABPOS + err.StackTrace, err); }
             }

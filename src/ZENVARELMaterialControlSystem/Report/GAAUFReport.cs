@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Windows;
 
 namespace WPFExcelReport
 {
@@ -43,7 +41,6 @@ namespace WPFExcelReport
         }
         public void WriteExcelReport(string fileType)
         {
-            Queue cols = new Queue();
             string strSheet = "";
             string strMakeTime = "";
             string strTemplatefile = "GAAUF";
